@@ -1,0 +1,135 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using System.Collections;
+
+namespace lannobexupdater
+{
+    public class Languages : IDisposable
+    {
+        // language file at format:
+        // {key}='{text}'
+
+        Hashtable lng;
+
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        /// <param name="lng">Language name, used as the language file name</param>
+        public Languages(string lng)
+        {
+            this.lng = new Hashtable();
+            loadLanguage("languages\\"+lng.ToLower()+".lng");
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        public void loadLanguage(string lan)
+        {
+            StreamReader sr = null;
+            string line = null;
+            int row;
+
+            row = 0;
+            line = null;
+            Exception error = null;
+
+            try
+            {
+                sr = new StreamReader(lan);
+                line = "";
+
+                line = sr.ReadLine();
+                row++;
+
+                // parse file
+                while (line != null)
+                {
+                    if (parseText(line) == false)
+                        MessageBox.Show("Error at language file '" + lan + "' on line " + row + "!", "Warnig");
+                    line = sr.ReadLine();
+                    row++;
+                }
+                sr.Close();
+            }
+            catch (DirectoryNotFoundException dnfex)
+            {
+                error = dnfex;
+                string test_ = error.Message;
+                MessageBox.Show("DIRECTORY with language definition not found!", "Warning");
+            }
+            catch (FileNotFoundException fnfex)
+            {
+                error = fnfex;
+                string test_ = error.Message;
+                MessageBox.Show("FILE with language definition not found!", "Warning");
+            }
+            catch (Exception e)
+            {
+                error = e;
+                string test_ = error.Message;
+                MessageBox.Show("FILE with language definition may be corrupted at "+Convert.ToString(row) + " line!", "Warning");
+            }
+
+        }
+
+        private bool parseText(string s)
+        {
+            const String seperators = "='";
+            string[] item = null;
+            bool ret = false;
+
+
+            if (s.Length == 0)
+            {
+                return true;
+            }
+            else if (s[0] == '#')
+            {
+                return true;
+            }
+            else
+            {
+                item = s.Split(seperators.ToCharArray());
+                if (item[0] != "" & item[2] != "")
+                {
+                    this.lng.Add(item[0].ToString(), item[2].ToString());
+                    if (item.Length!=4) throw new Exception();
+                    ret = true;
+                }
+                else ret = false;
+            }
+
+            return ret;
+        }
+ 
+        /// <summary>
+        /// Get language text from input key
+        /// </summary>
+        /// <param name="key"></param>
+        /// <returns></returns>
+        public String text(string key)
+        {
+            string ans=null;
+            string tmp = null;
+
+            if (lng.Contains(key))
+            {
+                tmp = lng[key].ToString();
+                ans = tmp.Replace("~", " "+Environment.NewLine);
+                return ans;
+            }
+            return key;
+
+
+        }
+    }
+}
