@@ -352,5 +352,34 @@ namespace lannobexupdater
             return true;
         }
 
+        private bool InitUpdate()
+        {
+            try
+            {
+                if (!Directory.Exists("logs")) Directory.CreateDirectory("logs");
+                this.log = new StreamWriter("logs/update.log", true);
+                this.log.AutoFlush = true;
+            }
+            catch (Exception ex)
+            {
+                String test_ = ex.Message;
+                return false;
+            }
+            return true;
+        }
+
+        // update.ufd lists FILES='n' and, for i = 1..n, FILEi (name on the site) and PATHi (target folder)
+        private bool downloadData(BackgroundWorker bw)
+        {
+            int count = int.Parse(this.update.text("FILES"));
+
+            for (int i = 1; i <= count; i++)
+            {
+                bw.ReportProgress(10 + 90 * i / count, text.text("UPDATE_DOWN03") + this.update.text("FILE" + i));
+                if (downloadFile(this.update.text("FILE" + i), this.update.text("PATH" + i)) == false) return false;
+            }
+            return true;
+        }
+
     }
 }

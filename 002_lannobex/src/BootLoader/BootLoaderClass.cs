@@ -4,6 +4,7 @@ using System.IO;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Threading;
+using lannobex;
 
 namespace BootLoader
 
@@ -30,6 +31,49 @@ namespace BootLoader
         private BackgroundWorker bw;
         private int percent;//dokonceno
         private string CONSTRUCT;
+
+        /// <summary>
+        /// Opens logs/bootloader.log, the device with the given description and the .hex file.
+        /// CONSTRUCT is "OK" only when all of that succeeded.
+        /// </summary>
+        public BootLoaderClass(String file, String device, BackgroundWorker bw)
+        {
+            this.CONSTRUCT = "FAIL";
+            this.bw = bw;
+            if (!Directory.Exists("logs")) Directory.CreateDirectory("logs");
+            this.log_file = new StreamWriter("logs/bootloader.log", true);
+            this.log_file.AutoFlush = true;
+            this.usb = new FTInterface(device);
+            try
+            {
+                this.hex = new HexFile(file);
+            }
+            catch (Exception ex)
+            {
+                log(null, 0, "HEX FILE ERROR: " + ex.Message);
+                return;
+            }
+            this.buf_out = new byte[16];
+            this.packet = new byte[HexFile.BLOCK_SIZE + 10];
+            if (this.usb.getStatus() == 0) this.CONSTRUCT = "OK";
+        }
+
+        private void log(byte[] data, int length, String text)
+        {
+            this.dt = DateTime.Now;
+            this.log_file.Write(this.dt.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + text);
+            if (data != null) this.log_file.Write(" " + BitConverter.ToString(data, 0, length));
+            this.log_file.WriteLine();
+        }
+
+        /// <summary>
+        /// Closes the USB handle and the log.
+        /// </summary>
+        private void qs()
+        {
+            this.usb.FTClose();
+            this.log_file.Close();
+        }
 
         public int btl_start()
         {
@@ -599,7 +643,10 @@ namespace BootLoader
                 {
                     if(last==0x05)
                     {
+                        // The escaped byte closes the pair, so it does not open another escape.
                         clear_data++;
+                        last=0;
+                        continue;
                     }
                 }
                 last=packet[counter];
@@ -636,10 +683,10 @@ namespace BootLoader
             for(counter=0+detect;counter<(length-3);counter++)
             {
                 z = counter;
-                // A 0x05 that does not follow another 0x05 is an escape: it is dropped and the
-                // byte after it is copied as data. If the escape is the last examined byte, the
-                // next read is one of the three trailing bytes.
-                if ((packet[counter] == 0x05) && (last != 0x05))
+                // Every 0x05 here is an escape: it is dropped and the byte after it, a 0x05
+                // too for an escaped 0x05, is copied as data. If the escape is the last examined
+                // byte, the next read is one of the three trailing bytes.
+                if (packet[counter] == 0x05)
                 {
                     counter++;
                     final[y] = packet[counter];
@@ -648,7 +695,6 @@ namespace BootLoader
                 {
                     final[y] = packet[counter];
                 }
-                last = packet[counter];
                 y++;
             }
             }

@@ -23,6 +23,20 @@ partial class FTInterface
   [DllImport("ftd2xx.dll")]
   private static extern unsafe uint FT_SetBreakOff(void* handle);
 
+  [DllImport("ftd2xx.dll")]
+  private static extern unsafe uint FT_OpenEx(String description, uint flags, void** handle);
+
+  [DllImport("ftd2xx.dll")]
+  private static extern unsafe uint FT_Write(void* handle, byte* buffer, uint length, uint* written);
+
+  [DllImport("ftd2xx.dll")]
+  private static extern unsafe uint FT_Read(void* handle, byte* buffer, uint length, uint* read);
+
+  [DllImport("ftd2xx.dll")]
+  private static extern unsafe uint FT_GetQueueStatus(void* handle, uint* count);
+
+  private const uint FT_OPEN_BY_DESCRIPTION = 2;
+
   /// <summary>
   /// The connection exists only when FTOpen returns status 0. Otherwise data stays null, and
   /// getData then returns null.
@@ -73,6 +87,57 @@ partial class FTInterface
   public byte[] getData()
   {
     return data;
+  }
+  /// <summary>
+  /// Opens the device whose description is name.
+  /// </summary>
+  public unsafe uint FTOpen()
+  {
+    void* opened = null;
+    this.status = FT_OpenEx(this.name, FT_OPEN_BY_DESCRIPTION, &opened);
+    this.handle = opened;
+    return this.status;
+  }
+  public unsafe int FTWrite(byte[] buffer, int length)
+  {
+    uint written = 0;
+    fixed (byte* p = buffer)
+    {
+      this.status = FT_Write(this.handle, p, (uint)length, &written);
+    }
+    return (int)this.status;
+  }
+  /// <summary>
+  /// Waits up to timeout ms for bytes and reads all that wait into data. Returns the count, 0 when
+  /// nothing came, -12345 when the driver call fails (disconnected).
+  /// </summary>
+  public unsafe int FTRead(int timeout)
+  {
+    uint count = 0;
+    uint read = 0;
+    DateTime stop = DateTime.Now.AddMilliseconds(timeout);
+
+    do
+    {
+      this.status = FT_GetQueueStatus(this.handle, &count);
+      if (this.status != 0) return -12345;
+      if (count == 0) System.Threading.Thread.Sleep(1);
+    } while (count == 0 && DateTime.Now < stop);
+
+    if (count == 0) return 0;
+    if (count > this.data.Length) this.data = new byte[count];
+    fixed (byte* p = this.data)
+    {
+      this.status = FT_Read(this.handle, p, count, &read);
+    }
+    if (this.status != 0) return -12345;
+    return (int)read;
+  }
+  public unsafe int BytesOnPort()
+  {
+    uint count = 0;
+    this.status = FT_GetQueueStatus(this.handle, &count);
+    return (int)count;
   }
 
   }
