@@ -113,13 +113,13 @@ partial class FTInterface
   /// </summary>
   public unsafe int FTRead(int timeout)
   {
-    uint count = 0;
+    int count = 0;
     uint read = 0;
     DateTime stop = DateTime.Now.AddMilliseconds(timeout);
 
     do
     {
-      this.status = FT_GetQueueStatus(this.handle, &count);
+      count = BytesOnPort();
       if (this.status != 0) return -12345;
       if (count == 0) System.Threading.Thread.Sleep(1);
     } while (count == 0 && DateTime.Now < stop);
@@ -128,7 +128,7 @@ partial class FTInterface
     if (count > this.data.Length) this.data = new byte[count];
     fixed (byte* p = this.data)
     {
-      this.status = FT_Read(this.handle, p, count, &read);
+      this.status = FT_Read(this.handle, p, (uint)count, &read);
     }
     if (this.status != 0) return -12345;
     return (int)read;
