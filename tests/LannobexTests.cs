@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using BootLoader;
 using lannobex;
@@ -28,9 +29,14 @@ namespace tests
             Folder.Enter();
             var btl = new BootLoaderClass(WriteHex(), "LANNOBEX", new BackgroundWorker { WorkerReportsProgress = true });
             Assert.Equal(0, btl.btl_status());
+            // a read that no reply answers gives no data rather than none at all
+            var clean = typeof(BootLoaderClass).GetMethod("get_clean_data", BindingFlags.NonPublic | BindingFlags.Instance);
+            byte[] none = null;
+            Folder.ClosingDialogs(() => none = (byte[])clean.Invoke(btl, new object[] { new byte[16], 0 }));
             int result = -1;
             Folder.ClosingDialogs(() => result = btl.Run());
             Assert.Equal(0, result);
+            Assert.Empty(none);
         }
 
         [Fact]
@@ -87,6 +93,18 @@ namespace tests
             Assert.True(Folder.Field<CheckBox>(next, "checkBox17").Checked);
             Assert.Equal(2, Folder.Field<ComboBox>(next, "comboBox1").SelectedIndex);
             next.Dispose();
+        }
+
+        [Fact]
+        public void SettingsAndTextsKeepQuotesAndRepeatedKeys()
+        {
+            Folder.Enter("PIN='12=3'4'");
+            File.WriteAllText("languages/xx.lng", "A='it's a=b'\nB='next'\n");
+            Languages text = null;
+            Folder.ClosingDialogs(() => text = new Languages("XX"));
+            Assert.Equal("it's a=b", text.text("A"));
+            Assert.Equal("next", text.text("B"));
+            Assert.Equal("12=3'4", new FileDataParser("config.cnf").text("PIN"));
         }
 
         [Fact]

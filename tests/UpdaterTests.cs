@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 using lannobexupdater;
@@ -41,17 +42,31 @@ namespace tests
         }
 
         [Fact]
+        public void LogFolderThatCannotBeMadeEndsTheUpdater()
+        {
+            Folder.Enter();
+            File.WriteAllText("logs", "");
+            var updater = Process.Start(new ProcessStartInfo("mono", "\"" + typeof(Form1).Assembly.Location + "\"") { UseShellExecute = false });
+            bool ended = updater.WaitForExit(30000);
+            if (!ended) updater.Kill();
+            Assert.True(ended);
+        }
+
+        [Fact]
         public void ParsersReadKeyQuotedValueLines()
         {
             Folder.Enter("# comment", "", "VERSION='11883'");
-            File.WriteAllText("languages/xx.lng", "A='first~second'\n");
+            File.WriteAllText("languages/xx.lng", "A='first~second'\nC='it's a=b'\nD='next'\n");
             var config = new FileDataParser("config.cnf");
-            var text = new Languages("XX");
+            Languages text = null;
+            Folder.ClosingDialogs(() => text = new Languages("XX"));
 
             Assert.Equal("11883", config.text("VERSION"));
             Assert.Equal("MISSING", config.text("MISSING"));
             Assert.Equal("first \nsecond".Replace("\n", System.Environment.NewLine), text.text("A"));
             Assert.Equal("B", text.text("B"));
+            Assert.Equal("it's a=b", text.text("C"));
+            Assert.Equal("next", text.text("D"));
 
             config.updateValue("VERSION", "11884");
             config.saveFile();

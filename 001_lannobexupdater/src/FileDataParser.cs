@@ -41,7 +41,6 @@ namespace lannobexupdater
                     line = sr.ReadLine();
                     row++;
                 }
-                sr.Close();
             }
             catch (DirectoryNotFoundException dnfex)
             {
@@ -52,6 +51,10 @@ namespace lannobexupdater
             {
                 string error = fnfex.Message;
                 MessageBox.Show("FILE with data definition not found!");
+            }
+            finally
+            {
+                if (sr != null) sr.Close();
             }
         }
 
@@ -110,10 +113,11 @@ namespace lannobexupdater
             }
             else
             {
-                item = s.Split(seperators.ToCharArray());
-                if (item[0] != "" & item[2] != "")
+                // split at the first = and ' only: the value runs to the closing quote and may hold both
+                item = s.Split(seperators.ToCharArray(), 3);
+                if (item.Length == 3 && item[0] != "" & item[2].Length > 1 & item[2].EndsWith("'"))
                 {
-                    table.Add(item[0].ToString(), item[2].ToString());
+                    table[item[0].ToString()] = item[2].Remove(item[2].Length - 1);
                     ret = true;
                 }
                 else ret = false;

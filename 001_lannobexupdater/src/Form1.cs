@@ -30,6 +30,7 @@ namespace lannobexupdater
         //                         3  --> SW version actual > update
         //                         4  --> SW version actual = update
         //                         5  --> SW can not download
+        //                        -1  --> update stopped by an exception
 
         private System.ComponentModel.BackgroundWorker backgroundWorker1;
         private System.Windows.Forms.Label label1;
@@ -49,7 +50,7 @@ namespace lannobexupdater
 
                 this.Text = text.text("UPDATE_LABEL");
 
-                if (InitUpdate() == false) Application.Exit();
+                if (InitUpdate() == false) Environment.Exit(1);
 
                 log.WriteLine("Init OK 20111222 18:44");
 
@@ -127,6 +128,7 @@ namespace lannobexupdater
                 STATE = RunUpdate(backgroundWorker1);
             }catch (Exception er){
                 error = er;
+                STATE = -1;
                 log.WriteLine("Update failed with exception: "+error.Message);
                 MessageBox.Show(text.text("UPDATE_ERROR01")+error.Message);
             }

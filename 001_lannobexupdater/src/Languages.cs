@@ -58,7 +58,6 @@ namespace lannobexupdater
                     line = sr.ReadLine();
                     row++;
                 }
-                sr.Close();
             }
             catch (DirectoryNotFoundException dnfex)
             {
@@ -77,6 +76,10 @@ namespace lannobexupdater
                 error = e;
                 string test_ = error.Message;
                 MessageBox.Show("FILE with language definition may be corrupted at "+Convert.ToString(row) + " line!", "Warning");
+            }
+            finally
+            {
+                if (sr != null) sr.Close();
             }
 
         }
@@ -98,11 +101,11 @@ namespace lannobexupdater
             }
             else
             {
-                item = s.Split(seperators.ToCharArray());
-                if (item[0] != "" & item[2] != "")
+                // split at the first = and ' only: the text runs to the closing quote and may hold both
+                item = s.Split(seperators.ToCharArray(), 3);
+                if (item.Length == 3 && item[0] != "" & item[2].Length > 1 & item[2].EndsWith("'"))
                 {
-                    this.lng.Add(item[0].ToString(), item[2].ToString());
-                    if (item.Length!=4) throw new Exception();
+                    this.lng[item[0].ToString()] = item[2].Remove(item[2].Length - 1);
                     ret = true;
                 }
                 else ret = false;

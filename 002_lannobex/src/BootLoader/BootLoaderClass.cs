@@ -448,7 +448,7 @@ namespace BootLoader
                     tmp_packet = hex.getDATA();
                     log(tmp_packet, tmp_packet.Length, "KONTROLA CHYBA v DATA: ");
                     log(null, 0, "KONTROLA CHYBA EXCEPTION ->"+ex.Message);
-
+                    index = 1;
                 }
 
                 percent = 95;
@@ -456,7 +456,7 @@ namespace BootLoader
 
                 // checkData's index is turned into the return value: an index of 0 gives 1, which
                 // counts as success in Run, and an index of 1 gives 0, which counts as failure. If
-                // checkData throws, index stays 0 and this still returns 1.
+                // checkData throws, index is 1 and this returns 0.
                 exit_btl_read = (index - 1) * (-1);
 
                 return (exit_btl_read);
@@ -671,6 +671,7 @@ namespace BootLoader
                 log(null, 0, "DEBUG_CLEAN - CHYBA V ZAKLADANI POMOCNEHO POLE: " + Convert.ToString(length+clear_data));
                 log(null, 0, "DEBUG_CLEAN - EXCEPTION: " + ex3.Message);
                 MessageBox.Show("NASTALA CHYBA 2 - UKONCETE PROGRAM A LOG ODESLETE PROSIM EMAILEM K ANALYZE...");
+                final = new byte[0];
             }
             y = 0;
 

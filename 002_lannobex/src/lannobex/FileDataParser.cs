@@ -52,9 +52,6 @@ namespace lannobex
                     line = sr.ReadLine();
                     count++;
                 }
-                // Close is skipped when an exception escapes the loop. Only missing-directory and
-                // missing-file errors are caught here.
-                sr.Close();
             }
             catch (DirectoryNotFoundException e_dir)
             {
@@ -66,6 +63,12 @@ namespace lannobex
             {
                 fnf_e = e;
                 System.Windows.Forms.MessageBox.Show("FILE with data definition not found!");
+            }
+            finally
+            {
+                // Only missing-directory and missing-file errors are caught; the file is closed
+                // either way.
+                if (sr != null) sr.Close();
             }
 
         }
@@ -133,14 +136,14 @@ namespace lannobex
             {
                 return true;
             }
-            // Splits on every '=' and every quote char. For example, key='val' gives
-            // ["key","","val",""], so the value is at index 2. A value containing = or ' is cut at
-            // that character.
-            spl = s.Split(arr.ToCharArray());
-            if (spl.Length >= 3 && (spl[0] != "" & spl[2] != ""))
+            // Splits at the first '=' and quote only. For example, key='val' gives
+            // ["key","","val'"], so the value is at index 2 up to its closing quote and may itself
+            // contain = and '.
+            spl = s.Split(arr.ToCharArray(), 3);
+            if (spl.Length == 3 && (spl[0] != "" & spl[2].Length > 1 & spl[2].EndsWith("'")))
             {
-                // Hashtable.Add throws ArgumentException on a key that repeats in the file.
-                table.Add(spl[0].ToString(), spl[2].ToString());
+                // A key that repeats in the file keeps its last value.
+                table[spl[0].ToString()] = spl[2].Remove(spl[2].Length - 1);
                 return true;
             }
             return false;
