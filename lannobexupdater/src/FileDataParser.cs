@@ -27,8 +27,6 @@ namespace lannobexupdater
             try
             {
                 sr = new StreamReader(file_name);
-                line = "";
-                row = 0;
 
                 line = sr.ReadLine();
                 row++;
@@ -42,14 +40,12 @@ namespace lannobexupdater
                     row++;
                 }
             }
-            catch (DirectoryNotFoundException dnfex)
+            catch (DirectoryNotFoundException)
             {
-                string error = dnfex.Message;
                 MessageBox.Show("DIRECTORY with data definition not found!");
             }
-            catch (FileNotFoundException fnfex)
+            catch (FileNotFoundException)
             {
-                string error = fnfex.Message;
                 MessageBox.Show("FILE with data definition not found!");
             }
             finally
@@ -78,14 +74,12 @@ namespace lannobexupdater
                 }
                 sr.Close();
             }
-            catch (DirectoryNotFoundException dnfex)
+            catch (DirectoryNotFoundException)
             {
-                string error = dnfex.Message;
                 MessageBox.Show("DIRECTORY with data definition not found!");
             }
-            catch (FileNotFoundException fnfex)
+            catch (FileNotFoundException)
             {
-                string error = fnfex.Message;
                 MessageBox.Show("FILE with data definition not found!");
             }
         }
@@ -117,7 +111,7 @@ namespace lannobexupdater
                 item = s.Split(seperators.ToCharArray(), 3);
                 if (item.Length == 3 && item[0] != "" & item[2].Length > 1 & item[2].EndsWith("'"))
                 {
-                    table[item[0].ToString()] = item[2].Remove(item[2].Length - 1);
+                    table[item[0]] = item[2].Remove(item[2].Length - 1);
                     ret = true;
                 }
                 else ret = false;

@@ -123,11 +123,9 @@ namespace lannobexupdater
 
         private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
         {
-            Exception error = null;
             try{
                 STATE = RunUpdate(backgroundWorker1);
-            }catch (Exception er){
-                error = er;
+            }catch (Exception error){
                 STATE = -1;
                 log.WriteLine("Update failed with exception: "+error.Message);
                 MessageBox.Show(text.text("UPDATE_ERROR01")+error.Message);
@@ -225,7 +223,6 @@ namespace lannobexupdater
             int ans;
 
             int old_ver, new_ver;
-            Exception e = null;
 
             bw.ReportProgress(5, text.text("UPDATE_DOWN01"));
 
@@ -242,10 +239,8 @@ namespace lannobexupdater
                 old_ver = int.Parse(config.text("VER_EMASOFT"));
                 new_ver = int.Parse(update.text("VERSION"));
             }
-            catch (Exception te)
+            catch (Exception)
             {
-                e = te;
-                String test_ = e.Message;
                 return 2;
             }
 
@@ -280,11 +275,8 @@ namespace lannobexupdater
 
         private bool loadUpdateFile()
         {
-            Exception e;
-
             WebClient myWebClient = null;
             string myStringWebResource = null;
-            e = null;
 
             try
             {
@@ -295,11 +287,9 @@ namespace lannobexupdater
                 // create UFD class
                 this.update = new FileDataParser("logs/update.ufd");
             }
-            catch (Exception ex)
+            catch (Exception e)
             {
-                e = ex;
                 this.log.WriteLine("ERROR: loading update file: " + e.Message);
-                String test_ = e.Message;
                 return false;
             }
 
@@ -309,15 +299,8 @@ namespace lannobexupdater
 
         private bool downloadFile(string fname, string path)
         {
-            Exception e;
-            string myStringWebResource;
-            WebClient myWebClient;
-            Exception te;
-
-            e = null;
-            te = null;
-            myWebClient = null;
-            myStringWebResource = null;
+            string myStringWebResource = null;
+            WebClient myWebClient = null;
 
             try
             {
@@ -334,21 +317,18 @@ namespace lannobexupdater
                         Thread.Sleep(200);
                         this.log.WriteLine("DELETE: file exists?: " + Convert.ToString(File.Exists(path + "/" + fname)));
                     }
-                    catch (Exception ter)
+                    catch (Exception te)
                     {
-                        te = ter;
                         this.log.WriteLine("ERROR: deleting file: " + te.Message);
                     }
                 }
                 myWebClient.DownloadFile(myStringWebResource, path + "/" + fname);
 
             }
-            catch (Exception ex)
+            catch (Exception e)
             {
-                e = ex;
                 this.log.WriteLine("ERROR: downloading file: " + e.Message);
                 this.log.WriteLine("ERROR: " + myStringWebResource + " - " + path + "/" + fname);
-                String test_ = e.Message;
                 return false;
             }
             return true;
@@ -362,9 +342,8 @@ namespace lannobexupdater
                 this.log = new StreamWriter("logs/update.log", true);
                 this.log.AutoFlush = true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                String test_ = ex.Message;
                 return false;
             }
             return true;

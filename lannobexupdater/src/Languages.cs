@@ -36,16 +36,11 @@ namespace lannobexupdater
         {
             StreamReader sr = null;
             string line = null;
-            int row;
-
-            row = 0;
-            line = null;
-            Exception error = null;
+            int row = 0;
 
             try
             {
                 sr = new StreamReader(lan);
-                line = "";
 
                 line = sr.ReadLine();
                 row++;
@@ -59,22 +54,16 @@ namespace lannobexupdater
                     row++;
                 }
             }
-            catch (DirectoryNotFoundException dnfex)
+            catch (DirectoryNotFoundException)
             {
-                error = dnfex;
-                string test_ = error.Message;
                 MessageBox.Show("DIRECTORY with language definition not found!", "Warning");
             }
-            catch (FileNotFoundException fnfex)
+            catch (FileNotFoundException)
             {
-                error = fnfex;
-                string test_ = error.Message;
                 MessageBox.Show("FILE with language definition not found!", "Warning");
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                error = e;
-                string test_ = error.Message;
                 MessageBox.Show("FILE with language definition may be corrupted at "+Convert.ToString(row) + " line!", "Warning");
             }
             finally
@@ -105,7 +94,7 @@ namespace lannobexupdater
                 item = s.Split(seperators.ToCharArray(), 3);
                 if (item.Length == 3 && item[0] != "" & item[2].Length > 1 & item[2].EndsWith("'"))
                 {
-                    this.lng[item[0].ToString()] = item[2].Remove(item[2].Length - 1);
+                    this.lng[item[0]] = item[2].Remove(item[2].Length - 1);
                     ret = true;
                 }
                 else ret = false;
@@ -121,14 +110,9 @@ namespace lannobexupdater
         /// <returns></returns>
         public String text(string key)
         {
-            string ans=null;
-            string tmp = null;
-
             if (lng.Contains(key))
             {
-                tmp = lng[key].ToString();
-                ans = tmp.Replace("~", " "+Environment.NewLine);
-                return ans;
+                return lng[key].ToString().Replace("~", " "+Environment.NewLine);
             }
             return key;
 
