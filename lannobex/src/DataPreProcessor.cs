@@ -51,8 +51,7 @@ class DataPreprocessor
 
     public String getData(int start,int length)
     {
-        string write = null;
-        write = "";
+        string write = "";
         // Each byte maps back to the char with the same code, which mirrors addDataString.
         for (int i = start; i < start+length; i++)
         {

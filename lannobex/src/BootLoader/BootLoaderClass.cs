@@ -79,17 +79,14 @@ namespace BootLoader
         {
             int err;
             int exit_btl_start;
-            Exception ex = null;
 
             percent = 1;
             try
             {
                 bw.ReportProgress(percent);
             }
-            catch (Exception a)
+            catch (Exception)
             {
-                ex = a;
-                string error = ex.Message;
                 exit_btl_start = -1;
                 return (exit_btl_start);
             }
@@ -382,7 +379,6 @@ namespace BootLoader
 
         public int btl_read()
         {
-            Exception ex = null;
             int index = 0, err;
             int exit_btl_read;
 
@@ -439,10 +435,8 @@ namespace BootLoader
                 {
                     index = hex.checkData(tmp_packet, tmp_packet.Length);
                 }
-                catch (Exception a)
+                catch (Exception ex)
                 {
-                    
-                    ex = a;
                     log(null, 0, "KONTROLA CHYBA ->");
                     log(tmp_packet, tmp_packet.Length, "KONTROLA CHYBA PRECTENO: ");
                     tmp_packet = hex.getDATA();
@@ -510,9 +504,6 @@ namespace BootLoader
             int ex;
             int y;
 
-            Exception ex1=null,ex2=null,ex3=null;
-
-
             final = null;
             
             log(null, 0, "DEBUG_DLE - START"); 
@@ -528,9 +519,8 @@ namespace BootLoader
                 if((packet[counter]==0x0F)||(packet[counter]==0x04)||(packet[counter]==0x05)) clear_data++;
             }
             }
-            catch (Exception a)
+            catch (Exception ex1)
             {
-                ex1 = a;
                 log(null, 0, "DEBUG_DLE - CHYBA V METODE HLEDANI KONTROLNICH ZNAKU");
                 log(null, 0, "DEBUG_DLE - EXCEPTION: " + ex1.Message);
 
@@ -547,9 +537,8 @@ namespace BootLoader
                 // null and the copy loop throws on the first write, which is caught and logged.
                 final = new byte[length + clear_data];
             }
-            catch (Exception a)
+            catch (Exception ex2)
             {
-                ex2 = a;
                 log(null, 0, "DEBUG_DLE - CHYBA V ZAKLADANI POMOCNEHO POLE: "+Convert.ToString(length+clear_data));
                 log(null, 0, "DEBUG_DLE - EXCEPTION: " + ex2.Message);
             }
@@ -582,9 +571,8 @@ namespace BootLoader
                 else final[counter + ex] = packet[counter];
             }
             }
-            catch (Exception a)
+            catch (Exception ex3)
             {
-                ex3 = a;
                 log(null, 0, "DEBUG_DLE - CHYBA V PREVODU - POZICE: "+Convert.ToString(y));
                 log(null, 0, "DEBUG_DLE - EXCEPTION: " + ex3.Message);
             }
@@ -605,8 +593,6 @@ namespace BootLoader
 
             final=null;
 
-            Exception ex1=null,ex2=null,ex4=null,ex3=null;
-
             clear_data = 0;
             detect = 0;
             
@@ -623,9 +609,8 @@ namespace BootLoader
                 else break;
             }
             }
-            catch (Exception a)
+            catch (Exception ex1)
             {
-                ex1 = a;
                 log(null, 0, "DEBUG_CLEAN - CHYBA V METODE HLEDANI 0F ZNAKU");
                 log(null, 0, "DEBUG_CLEAN - EXCEPTION: " + ex1.Message);
                 MessageBox.Show("NASTALA CHYBA 2 - UKONCETE PROGRAM A LOG ODESLETE PROSIM EMAILEM K ANALYZE...");
@@ -652,9 +637,8 @@ namespace BootLoader
                 last=packet[counter];
             }
             }
-            catch (Exception a)
+            catch (Exception ex2)
             {
-                ex2 = a;
                 log(null, 0, "DEBUG_CLEAN - CHYBA V METODE HLEDANI KONTROLNICH ZNAKU");
                 log(null, 0, "DEBUG_CLEAN - EXCEPTION: " + ex2.Message);
                 MessageBox.Show("NASTALA CHYBA 1 - UKONCETE PROGRAM A LOG ODESLETE PROSIM EMAILEM K ANALYZE...");
@@ -665,9 +649,8 @@ namespace BootLoader
             try{
             final = new byte[length - clear_data - 3-detect];
             }
-            catch (Exception a)
+            catch (Exception ex3)
             {
-                ex3 = a;
                 log(null, 0, "DEBUG_CLEAN - CHYBA V ZAKLADANI POMOCNEHO POLE: " + Convert.ToString(length+clear_data));
                 log(null, 0, "DEBUG_CLEAN - EXCEPTION: " + ex3.Message);
                 MessageBox.Show("NASTALA CHYBA 2 - UKONCETE PROGRAM A LOG ODESLETE PROSIM EMAILEM K ANALYZE...");
@@ -699,9 +682,8 @@ namespace BootLoader
                 y++;
             }
             }
-            catch (Exception a)
+            catch (Exception ex4)
             {
-                ex4 = a;
                 log(null, 0, "DEBUG_CLEAN - CHYBA V PREVODU - POZICE: " + Convert.ToString(z));
                 log(null, 0, "DEBUG_CLEAN - EXCEPTION: " + ex4.Message);
                 MessageBox.Show("NASTALA CHYBA 3 - UKONCETE PROGRAM A LOG ODESLETE PROSIM EMAILEM K ANALYZE...");

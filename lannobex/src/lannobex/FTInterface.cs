@@ -1,7 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Security;
-using Microsoft.VisualC;
 
 
 namespace lannobex

@@ -30,17 +30,10 @@ namespace lannobex
             String line=null;
             StreamReader sr = null;
             int count = 0;
-            line = null;
-
-            FileNotFoundException fnf_e = null;
-            DirectoryNotFoundException fnf_dir = null ;
-            fnf_e = null;
             
             try
             {
                 sr = new StreamReader(this.file_name);
-                line = "";
-                count = 0;
                 line = sr.ReadLine();
                 count++;
                 while (line != null)
@@ -53,15 +46,13 @@ namespace lannobex
                     count++;
                 }
             }
-            catch (DirectoryNotFoundException e_dir)
+            catch (DirectoryNotFoundException)
             {
-                fnf_dir = e_dir;
                 System.Windows.Forms.MessageBox.Show("DIRECTORY with data definition not found!");
 
             }
-            catch (FileNotFoundException e)
+            catch (FileNotFoundException)
             {
-                fnf_e = e;
                 System.Windows.Forms.MessageBox.Show("FILE with data definition not found!");
             }
             finally
@@ -78,10 +69,6 @@ namespace lannobex
             StreamWriter sr = null;
             IEnumerator keys = null;
             String tmp = null;
-
-            FileNotFoundException fnf_e = null;
-            DirectoryNotFoundException fnf_dir = null;
-            fnf_e = null;
 
             try
             {
@@ -100,15 +87,13 @@ namespace lannobex
                 }
                 sr.Close();
             }
-            catch (DirectoryNotFoundException e_dir)
+            catch (DirectoryNotFoundException)
             {
-                fnf_dir = e_dir;
                 System.Windows.Forms.MessageBox.Show("DIRECTORY with data definition not found!");
 
             }
-            catch (FileNotFoundException e)
+            catch (FileNotFoundException)
             {
-                fnf_e = e;
                 System.Windows.Forms.MessageBox.Show("FILE with data definition not found!");
             }
         }
@@ -123,10 +108,7 @@ namespace lannobex
         private bool parseText(String s)
         {
             String[] spl = null;
-            spl = null;
-            String arr = null;
-            arr = "='";
-            spl = new String[10];
+            String arr = "='";
             // Empty lines and lines starting with '#' count as valid and are skipped.
             if (s.Length == 0)
             {
@@ -143,7 +125,7 @@ namespace lannobex
             if (spl.Length == 3 && (spl[0] != "" & spl[2].Length > 1 & spl[2].EndsWith("'")))
             {
                 // A key that repeats in the file keeps its last value.
-                table[spl[0].ToString()] = spl[2].Remove(spl[2].Length - 1);
+                table[spl[0]] = spl[2].Remove(spl[2].Length - 1);
                 return true;
             }
             return false;

@@ -39,8 +39,6 @@ namespace lannobex
             IEnumerator keys = null;
             String key = null;
 
-            keys = null;
-            key = (String)null;
             int value = 0;
 
             keys = this.table.Keys.GetEnumerator();
@@ -48,7 +46,7 @@ namespace lannobex
             {
                 key = (String)keys.Current;
 
-                value = (int)Convert.ToInt32(this.table[key]);
+                value = Convert.ToInt32(this.table[key]);
                 if (value > 3)
                 {
                     // Returns right after Remove because a Hashtable enumerator becomes invalid
@@ -79,14 +77,12 @@ namespace lannobex
         {
             IEnumerator keys = null;
             String key = null;
-            keys = null;
-            key = (String)null;
             int value = 0;
             keys = this.table.Keys.GetEnumerator();
             if (keys.MoveNext())
             {
                 key = (String)keys.Current;
-                value = (int)Convert.ToInt32(this.table[key]);
+                value = Convert.ToInt32(this.table[key]);
                 value = value + 1;
                 // The count is stored back as text, so it is converted on every read.
                 this.table[key] = Convert.ToString(value);
