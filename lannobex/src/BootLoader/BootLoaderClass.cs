@@ -756,7 +756,7 @@ namespace BootLoader
             System.Threading.Thread.Sleep(100);
 
 
-            err = btl_write(60 * 64);
+            err = btl_write(HexFile.BLOCK_SIZE);
            
             
             if (err > 0)
@@ -802,7 +802,7 @@ namespace BootLoader
             System.Threading.Thread.Sleep(100);
 
            
-            err = btl_write_start(60 * 64); 
+            err = btl_write_start(HexFile.BLOCK_SIZE); 
             if (err > 0)
             {
                 log_file.WriteLine("MAIN: BTL START WRITE OK");
